@@ -1,0 +1,21 @@
+using Android.Widget;
+using DorvoTia.Wallet.Services.Interfaces;
+
+namespace DorvoTia.Wallet.Droid.Services
+{
+    public class ToastService : IToastService
+    {
+        /// <summary>
+        /// Uses the application context, so toasts need no activity reference.
+        /// </summary>
+        public void LongAlert(string message)
+        {
+            Toast.MakeText(Android.App.Application.Context, message, ToastLength.Long).Show();
+        }
+
+        public void ShortAlert(string message)
+        {
+            Toast.MakeText(Android.App.Application.Context, message, ToastLength.Short).Show();
+        }
+    }
+}
