@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Autofac;
+using Autofac.Core;
 using DorvoTia.Wallet.Services;
 using DorvoTia.Wallet.Services.Interfaces;
 using Xamarin.Forms;
