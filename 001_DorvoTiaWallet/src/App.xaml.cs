@@ -65,6 +65,8 @@ namespace DorvoTia.Wallet
 		private void RegisterTypes()
 		{
 			RegisterType<IPropertiesService, PropertiesService>();
+            // MainPage takes the properties service from DependencyService rather than the container.
+            DependencyService.Register<IPropertiesService, PropertiesService>();
             RegisterType<IBarcodeService, BarcodeService>();
             RegisterType<IEncryptionService, EncryptionService>();
             RegisterType<IUserService, UserService>();

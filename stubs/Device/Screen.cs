@@ -1,0 +1,281 @@
+// Stand-in for the phone's screen and touch: prints the top page as text, numbering what can be tapped
+// or typed into, and reads one command a line (see README). Alerts and prompts are answered on the
+// next line.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using ZXing.Net.Mobile.Forms;
+
+namespace DeviceStandIn
+{
+    public class Screen
+    {
+        static readonly MethodInfo _sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+        readonly Phone _phone;
+        readonly ConditionalWeakTable<object, View> _carouselItems = new ConditionalWeakTable<object, View>();
+        readonly Queue<object> _dialogs = new Queue<object>();
+        List<(string Text, Action Tap, Action<string> Type)> _controls = new List<(string, Action, Action<string>)>();
+        string _lastPrinted;
+
+        public Screen(Phone phone)
+        {
+            _phone = phone;
+            phone.Invoke(() =>
+            {
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => ShowDialog(alert));
+                MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, prompt) => ShowDialog(prompt));
+            });
+        }
+
+        void ShowDialog(object dialog)
+        {
+            _dialogs.Enqueue(dialog);
+            if (dialog is AlertArguments alert)
+            {
+                Console.WriteLine($"ALERT: {alert.Title}: {alert.Message} [{alert.Accept ?? ""}] [{alert.Cancel}]");
+            }
+            else if (dialog is PromptArguments prompt)
+            {
+                Console.WriteLine($"PROMPT: {prompt.Title}: {prompt.Message} (type the answer, or an empty line to cancel)");
+            }
+        }
+
+        /// <summary>
+        /// Reads commands until "quit" or the end of the input, printing the screen after each.
+        /// </summary>
+        public void Run(TextReader input)
+        {
+            PrintIfChanged();
+            string line;
+            while ((line = input.ReadLine()) != null && line.Trim() != "quit")
+            {
+                Console.WriteLine("> " + line);
+                Command(line.Trim());
+                PrintIfChanged();
+            }
+        }
+
+        void PrintIfChanged()
+        {
+            _phone.Settle();
+            var text = Render();
+            if (text != _lastPrinted)
+            {
+                Console.Write(text);
+                _lastPrinted = text;
+            }
+        }
+
+        /// <summary>
+        /// Carries out one command: a number taps, a number and text types, back, refresh,
+        /// network off|on; with a dialog open, the line answers it.
+        /// </summary>
+        public void Command(string line)
+        {
+            _phone.Invoke(() =>
+            {
+                if (_dialogs.Count > 0)
+                {
+                    Answer(_dialogs.Dequeue(), line);
+                    return;
+                }
+
+                var parts = line.Split(new[] { ' ' }, 2);
+                if (line == "back")
+                {
+                    Back();
+                }
+                else if (line == "refresh")
+                {
+                    var list = Descendants(_phone.TopPage).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled);
+                    list?.BeginRefresh();
+                }
+                else if (parts[0] == "network" && parts.Length == 2)
+                {
+                    Connectivity.NetworkAccess = parts[1] == "off" ? NetworkAccess.None : NetworkAccess.Internet;
+                }
+                else if (int.TryParse(parts[0], out var number) && number > 0 && number <= _controls.Count)
+                {
+                    var control = _controls[number - 1];
+                    if (parts.Length == 2 && control.Type != null)
+                    {
+                        control.Type(parts[1]);
+                    }
+                    else
+                    {
+                        control.Tap?.Invoke();
+                    }
+                }
+                else
+                {
+                    Console.WriteLine("unknown command: " + line);
+                }
+            });
+            _phone.Settle();
+        }
+
+        /// <summary>
+        /// Taps the first thing on screen whose text holds the given words.
+        /// </summary>
+        public void Tap(string text)
+        {
+            var index = _phone.Invoke(() => { Render(); return _controls.FindIndex(c => c.Text.Contains(text)); });
+            if (index < 0)
+            {
+                throw new InvalidOperationException($"nothing to tap reads \"{text}\" on:\n{Render()}");
+            }
+            Command((index + 1).ToString());
+        }
+
+        /// <summary>
+        /// Types into the entry whose text or placeholder holds the given words.
+        /// </summary>
+        public void Type(string placeholder, string text)
+        {
+            var index = _phone.Invoke(() => { Render(); return _controls.FindIndex(c => c.Type != null && c.Text.Contains(placeholder)); });
+            Command($"{index + 1} {text}");
+        }
+
+        void Answer(object dialog, string line)
+        {
+            if (dialog is AlertArguments alert)
+            {
+                alert.SetResult(line == "1" || line == alert.Accept);
+            }
+            else if (dialog is PromptArguments prompt)
+            {
+                prompt.SetResult(line.Length > 0 ? line : null);
+            }
+        }
+
+        void Back()
+        {
+            var navigation = _phone.App.MainPage.Navigation;
+            if (navigation.ModalStack.Count > 0)
+            {
+                navigation.PopModalAsync();
+            }
+            else
+            {
+                _phone.App.MainPage.SendBackButtonPressed();
+            }
+        }
+
+        public string Render() => _phone.Invoke(() =>
+        {
+            _controls = new List<(string, Action, Action<string>)>();
+            var page = _phone.TopPage;
+            var text = new StringBuilder($"===== {page?.GetType().Name} =====\n");
+            if (page != null)
+            {
+                Render(page, text, 0);
+            }
+            foreach (var dialog in _dialogs)
+            {
+                text.AppendLine(dialog is AlertArguments alert ? $"ALERT: {alert.Title}" : $"PROMPT: {((PromptArguments)dialog).Title}");
+            }
+            return text.ToString();
+        });
+
+        string Control(string text, Action tap, Action<string> type = null)
+        {
+            _controls.Add((text, tap, type));
+            return $"[{_controls.Count}] {text}";
+        }
+
+        void Render(Element element, StringBuilder text, int depth)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
+
+            var pad = new string(' ', depth * 2);
+            switch (element)
+            {
+                case Label label:
+                    if (!string.IsNullOrEmpty(label.Text))
+                    {
+                        text.AppendLine(pad + label.Text);
+                    }
+                    return;
+                case Entry entry:
+                    text.AppendLine(pad + Control($"entry \"{entry.Text}\" ({entry.Placeholder})", null, typed => entry.Text = typed));
+                    return;
+                case Button button:
+                    text.AppendLine(pad + Control($"<{button.Text}>", ((IButtonController)button).SendClicked));
+                    return;
+                case ImageButton imageButton:
+                    text.AppendLine(pad + Control($"<{Name(imageButton.Source)}>", ((IButtonController)imageButton).SendClicked));
+                    return;
+                case ZXingBarcodeImageView barcode:
+                    text.AppendLine(pad + "QR: " + barcode.BarcodeValue);
+                    return;
+                case Image image:
+                    text.AppendLine(pad + $"({Name(image.Source)})");
+                    return;
+                case WebView webView:
+                    WebBrowser.For(webView).Render(text, pad, Control);
+                    return;
+                case ListView list:
+                    if (list.IsRefreshing)
+                    {
+                        text.AppendLine(pad + "(refreshing)");
+                    }
+                    var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                    for (var i = 0; i < cells.Count; i++)
+                    {
+                        var index = i;
+                        var cell = cells[i];
+                        text.AppendLine(pad + Control("item:", () => list.NotifyRowTapped(index, cell)));
+                        if (cell is ViewCell viewCell)
+                        {
+                            Render(viewCell.View, text, depth + 1);
+                        }
+                    }
+                    return;
+                case Xamarin.Forms.CarouselView carousel:
+                    var items = carousel.ItemsSource as IList;
+                    if (items != null && items.Count > 0)
+                    {
+                        var item = items[Math.Max(0, Math.Min(carousel.Position, items.Count - 1))];
+                        var content = _carouselItems.GetValue(item, key =>
+                        {
+                            var view = (View)carousel.ItemTemplate.CreateContent();
+                            view.BindingContext = key;
+                            view.Parent = carousel;
+                            return view;
+                        });
+                        Render(content, text, depth);
+                    }
+                    return;
+            }
+
+            var tap = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+            if (tap != null)
+            {
+                text.AppendLine(pad + Control("tap:", () => _sendTapped.Invoke(tap, new object[] { element })));
+                depth++;
+            }
+
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                Render(child, text, depth);
+            }
+        }
+
+        static string Name(ImageSource source) => (source as FileImageSource)?.File ?? source?.ToString();
+
+        static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+    }
+}
