@@ -11,6 +11,7 @@ using DorvoTia.Wallet.Statics;
 using System.Threading.Tasks;
 using DorvoTia.Wallet.Models.Api.Ticketing.Responses;
 using DorvoTia.Wallet.Extensions;
+using DorvoTia.Wallet.Infrastructure;
 
 namespace DorvoTia.Wallet
 {
@@ -49,7 +50,7 @@ namespace DorvoTia.Wallet
                 var version = await MinVersionCheckPass();
                 if(version)
                 {
-                    var request = new RequestUrl("https://accounts.ticketing.example/ticketing/connect/authorize");
+                    var request = new RequestUrl(Constants.AuthorizeUrl);
                     // PKCE: the verifier is kept for the token exchange, and only its SHA-256
                     // hash, base64url-encoded, goes in the URL (S256 method).
                     var code_verifier = CryptoRandom.CreateUniqueId(32);

@@ -66,8 +66,16 @@ namespace DeviceStandIn
 
         void PrintIfChanged()
         {
-            _phone.Settle();
-            var text = Render();
+            string text;
+            // Showing a page can start work of its own (a web view loads), so wait until showing it
+            // again changes nothing.
+            do
+            {
+                _phone.Settle();
+                text = Render();
+                _phone.Settle();
+            }
+            while (text != Render());
             if (text != _lastPrinted)
             {
                 Console.Write(text);

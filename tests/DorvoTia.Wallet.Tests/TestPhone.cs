@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using DeviceStandIn;
 using DorvoTia.Wallet.Services.Interfaces;
+using Microsoft.AspNetCore.Builder;
+using ServersStandIn;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -13,8 +15,9 @@ using Xunit;
 namespace DorvoTia.Wallet.Tests
 {
     /// <summary>
-    /// One stand-in device running one App for the whole run (App builds its container once);
-    /// each test starts from a fresh welcome screen with no stored data and the network on.
+    /// The stand-in servers on a free port and one stand-in device running one App for the whole
+    /// run (App builds its container once); each test starts from a fresh welcome screen with no
+    /// stored data and the network on.
     /// </summary>
     public abstract class PhoneTest
     {
@@ -22,11 +25,16 @@ namespace DorvoTia.Wallet.Tests
         static readonly Lazy<(Phone, Screen)> _device = new Lazy<(Phone, Screen)>(() =>
         {
             Console.SetOut(TextWriter.Synchronized(_output));
+            Server = StandInServers.Build(new[] { "--Port=0" });
+            Server.StartAsync().Wait();
+            Environment.SetEnvironmentVariable("DORVOTIA_ACCOUNTS_URL", Server.Urls.First());
+            Environment.SetEnvironmentVariable("DORVOTIA_API_URL", Server.Urls.First());
             Preferences.FilePath = Path.Combine(Path.GetTempPath(), $"dorvotia-tests-{Guid.NewGuid()}.json");
             var phone = Phone.Start(() => new App());
             return (phone, new Screen(phone));
         });
 
+        protected static WebApplication Server { get; private set; }
         protected Phone Phone => _device.Value.Item1;
         protected Screen Screen => _device.Value.Item2;
 

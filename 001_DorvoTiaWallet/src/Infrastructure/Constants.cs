@@ -1,3 +1,5 @@
+using System;
+
 namespace DorvoTia.Wallet.Infrastructure
 {
     public static class Constants
@@ -22,10 +24,14 @@ namespace DorvoTia.Wallet.Infrastructure
         public const int CurrentVersion = 5;
 
 
-        public const string AuthorizeUrl = "https://accounts.dorvotia.com/ticketing/connect/authorize";
-        public const string AccessTokenUrl = "https://accounts.dorvotia.com/ticketing/connect/token";
-        public const string UserInfoUrl = "https://accounts.dorvotia.com/ticketing/connect/userinfo";
+        /// <summary>
+        /// DORVOTIA_ACCOUNTS_URL and DORVOTIA_API_URL point the app at other servers.
+        /// </summary>
+        public static readonly string AccountsBaseUrl = Environment.GetEnvironmentVariable("DORVOTIA_ACCOUNTS_URL") ?? "https://accounts.dorvotia.com";
+        public static readonly string AuthorizeUrl = AccountsBaseUrl + "/ticketing/connect/authorize";
+        public static readonly string AccessTokenUrl = AccountsBaseUrl + "/ticketing/connect/token";
+        public static readonly string UserInfoUrl = AccountsBaseUrl + "/ticketing/connect/userinfo";
 
-        public const string SeeTicketingApiBaseUrl = "https://ticketing-api.dorvotia.com";
+        public static readonly string SeeTicketingApiBaseUrl = Environment.GetEnvironmentVariable("DORVOTIA_API_URL") ?? "https://ticketing-api.dorvotia.com";
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Threading.Tasks;
+using DorvoTia.Wallet.Infrastructure;
 using DorvoTia.Wallet.Models;
 using DorvoTia.Wallet.Models.Api.Ticketing.Requests;
 using DorvoTia.Wallet.Models.Api.Ticketing.Responses;
@@ -30,7 +31,7 @@ namespace DorvoTia.Wallet.Services
 
             return await DoRequest<GetDigitalBarcodeTicketsResponse>(async () =>
             {
-                var inv = "https://ticketing-api.vendor.example/v1/user/orders/digitaltickets";
+                var inv = Constants.SeeTicketingApiBaseUrl + "/v1/user/orders/digitaltickets";
                 using (var client = new WebClient())
                 {
                     AddAuthHeader(client);
@@ -56,7 +57,7 @@ namespace DorvoTia.Wallet.Services
 
             return await DoRequest<List<Item>>(async () =>
             {
-                var inv = "https://ticketing-api.vendor.example/v1/user/orders/digitaltickets";
+                var inv = Constants.SeeTicketingApiBaseUrl + "/v1/user/orders/digitaltickets";
                 using (var client = new WebClient())
                 {
                     AddAuthHeader(client);
@@ -82,7 +83,7 @@ namespace DorvoTia.Wallet.Services
 
             return await DoRequest(async () =>
             {
-                var url = $"https://ticketing-api.vendor.example/v1/user/orders/{orderId}/digitaltickets/shares";
+                var url = $"{Constants.SeeTicketingApiBaseUrl}/v1/user/orders/{orderId}/digitaltickets/shares";
 
                 var request = new ShareDigitalBarcodeTicketsRequest
                 {
@@ -116,7 +117,7 @@ namespace DorvoTia.Wallet.Services
 
             return await DoRequest(async () =>
             {
-                var url = $"https://ticketing-api.vendor.example/v1/user/orders/{orderId}/digitaltickets/shares";
+                var url = $"{Constants.SeeTicketingApiBaseUrl}/v1/user/orders/{orderId}/digitaltickets/shares";
 
                 var request = new RevokeDigitalBarcodeTicketsRequest
                 {
@@ -152,7 +153,7 @@ namespace DorvoTia.Wallet.Services
 
             return await DoRequest<GetUsersResponse>(async () =>
             {
-                var url = "https://ticketing-api.vendor.example/v1/users?emailAddress=" + Uri.EscapeDataString(emailAddress ?? "");
+                var url = Constants.SeeTicketingApiBaseUrl + "/v1/users?emailAddress=" + Uri.EscapeDataString(emailAddress ?? "");
                 using (var client = new WebClient())
                 {
                     AddAuthHeader(client);
@@ -172,7 +173,7 @@ namespace DorvoTia.Wallet.Services
 
         public async void PushNotificationToken(UpdateNotificationTokenRequest request)
         {
-            var url = "https://ticketing-api.vendor.example/v1/user/digitalwallet/pushnotificationtokens";
+            var url = Constants.SeeTicketingApiBaseUrl + "/v1/user/digitalwallet/pushnotificationtokens";
             using (var client = new WebClient())
             {
                 AddAuthHeader(client);
@@ -187,7 +188,7 @@ namespace DorvoTia.Wallet.Services
             var refreshToken = _propertiesService.Get<string>(UserDataKeys.RefreshToken);
             return await DoRequest(async () =>
             {
-                var url = "https://ticketing-api.vendor.example/v1/user/digitalwallet/accesscodes";
+                var url = Constants.SeeTicketingApiBaseUrl + "/v1/user/digitalwallet/accesscodes";
 
                 using (var client = new WebClient())
                 {
@@ -215,7 +216,7 @@ namespace DorvoTia.Wallet.Services
             var refreshToken = _propertiesService.Get<string>(UserDataKeys.RefreshToken);
             return await DoRequest(async () =>
             {
-                var url = "https://ticketing-api.vendor.example/v1/user/digitalwallet/accesscodes/validate";
+                var url = Constants.SeeTicketingApiBaseUrl + "/v1/user/digitalwallet/accesscodes/validate";
 
                 using (var client = new WebClient())
                 {
