@@ -244,11 +244,7 @@ namespace DeviceStandIn
                     {
                         var index = i;
                         var cell = cells[i];
-                        text.AppendLine(pad + Control("item:", () => list.NotifyRowTapped(index, cell)));
-                        if (cell is ViewCell viewCell)
-                        {
-                            Render(viewCell.View, text, depth + 1);
-                        }
+                        Tappable("item:", () => list.NotifyRowTapped(index, cell), (cell as ViewCell)?.View, text, depth);
                     }
                     return;
                 case Xamarin.Forms.CarouselView carousel:
@@ -271,13 +267,36 @@ namespace DeviceStandIn
             var tap = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
             if (tap != null)
             {
-                text.AppendLine(pad + Control("tap:", () => _sendTapped.Invoke(tap, new object[] { element })));
-                depth++;
+                Tappable("tap:", () => _sendTapped.Invoke(tap, new object[] { element }), null, text, depth, element);
+                return;
             }
 
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
                 Render(child, text, depth);
+            }
+        }
+
+        /// <summary>
+        /// A list item or tappable layout, named by the first line it shows, its content indented
+        /// below it.
+        /// </summary>
+        void Tappable(string kind, Action tap, View content, StringBuilder text, int depth, Element layout = null)
+        {
+            var index = _controls.Count;
+            _controls.Add((kind, tap, null));
+            var inner = new StringBuilder();
+            foreach (var child in content != null ? new Element[] { content } : ((IElementController)layout).LogicalChildren.ToArray())
+            {
+                Render(child, inner, depth + 1);
+            }
+            var lines = inner.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            var name = $"{kind} {lines.FirstOrDefault()?.Trim()}";
+            _controls[index] = (name, tap, null);
+            text.AppendLine($"{new string(' ', depth * 2)}[{index + 1}] {name}");
+            foreach (var line in lines.Skip(1))
+            {
+                text.AppendLine(line);
             }
         }
 

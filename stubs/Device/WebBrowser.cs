@@ -55,9 +55,13 @@ namespace DeviceStandIn
                 return;
             }
 
-            _history.RemoveRange(_index + 1, _history.Count - _index - 1);
-            _history.Add(url);
-            _index = _history.Count - 1;
+            // Opening the page already shown reloads it.
+            if (_index < 0 || _history[_index] != url)
+            {
+                _history.RemoveRange(_index + 1, _history.Count - _index - 1);
+                _history.Add(url);
+                _index = _history.Count - 1;
+            }
             Load(url);
         }
 

@@ -67,6 +67,17 @@ namespace DorvoTia.Wallet.Tests
             Phone.Crashes.Clear();
         }
 
+        /// <summary>
+        /// Signs in through the welcome screen and the login page's web view, as a user does.
+        /// </summary>
+        protected void SignIn(string name)
+        {
+            Screen.Tap("Start Here");
+            WaitFor("Sign in as");
+            Screen.Tap("Sign in as " + name);
+            WaitFor("<Reload Orders>");
+        }
+
         protected string Output
         {
             get

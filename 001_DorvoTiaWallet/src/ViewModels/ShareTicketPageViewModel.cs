@@ -30,6 +30,7 @@ namespace DorvoTia.Wallet.ViewModels
         {
             ShareTicketCommand = new Command(ShareTicket);
             CloseShareCommand = new Command(CloseShare);
+            VenueSelectCommand = new Command<string>(VenueSelect);
             _ticketApiService = DependencyService.Resolve<ITicketApiService>();
             _toastService = DependencyService.Get<IToastService>();
             _navigationService = DependencyService.Resolve<INavigationService>();
@@ -65,6 +66,7 @@ namespace DorvoTia.Wallet.ViewModels
         public string ShareToEmail { get; set; }
         public ICommand ShareTicketCommand { get; private set; }
         public ICommand CloseShareCommand { get; private set; }
+        public ICommand VenueSelectCommand { get; private set; }
         public string ShareTicketError
         {
             get { return _shareTicketError; }

@@ -103,7 +103,7 @@ namespace DorvoTia.Wallet.ViewModels
 
         /// <summary>
         /// Runs from the constructor without being awaited, so the view can bind before orders and
-        /// the message are set, and neither raises a change notification.
+        /// the message are set; both raise their change once set.
         /// </summary>
         private async void PrepareOrders()
         {
@@ -135,6 +135,8 @@ namespace DorvoTia.Wallet.ViewModels
                     : "There are no digital ticket orders to display.";
 
             TicketListMessage = ticketMessage;
+            OnPropertyChanged(nameof(Orders));
+            OnPropertyChanged(nameof(TicketListMessage));
         }
 
         private ObservableCollection<Item> ParseOrders(List<Item> items)
