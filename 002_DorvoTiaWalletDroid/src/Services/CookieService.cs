@@ -1,6 +1,9 @@
 using Android.Webkit;
+using DorvoTia.Wallet.Droid.Services;
 using DorvoTia.Wallet.Services.Interfaces;
+using Xamarin.Forms;
 
+[assembly: Dependency(typeof(CookieService))]
 namespace DorvoTia.Wallet.Droid.Services
 {
     public class CookieService : ICookieService

@@ -1,6 +1,9 @@
 using Android.Widget;
+using DorvoTia.Wallet.Droid.Services;
 using DorvoTia.Wallet.Services.Interfaces;
+using Xamarin.Forms;
 
+[assembly: Dependency(typeof(ToastService))]
 namespace DorvoTia.Wallet.Droid.Services
 {
     public class ToastService : IToastService
