@@ -20,7 +20,6 @@ namespace DeviceStandIn
 {
     public class Phone : SynchronizationContext, IPlatformServices
     {
-        static readonly PropertyInfo _isPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         readonly BlockingCollection<(Action action, bool work)> _queue = new BlockingCollection<(Action, bool)>();
         readonly Thread _thread;
         int _pendingWork;
@@ -169,10 +168,8 @@ namespace DeviceStandIn
             hidden?.SendDisappearing();
             if (top != null)
             {
-                foreach (var page in new[] { App.MainPage, top })
-                {
-                    _isPlatformEnabled.SetValue(page, true);
-                }
+                App.MainPage.IsPlatformEnabled = true;
+                top.IsPlatformEnabled = true;
                 top.SendAppearing();
             }
         }
@@ -189,7 +186,7 @@ namespace DeviceStandIn
 
         public Assembly[] GetAssemblies() => new[]
         {
-            typeof(Device).Assembly, typeof(Xamarin.Forms.Xaml.Extensions).Assembly, App?.GetType().Assembly ?? typeof(DorvoTia.Wallet.App).Assembly, typeof(Phone).Assembly
+            typeof(Device).Assembly, typeof(Xamarin.Forms.Xaml.Extensions).Assembly, typeof(DorvoTia.Wallet.App).Assembly, typeof(Phone).Assembly
         };
 
         public string GetHash(string input) => GetMD5Hash(input);

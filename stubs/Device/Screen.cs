@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
@@ -19,7 +18,6 @@ namespace DeviceStandIn
 {
     public class Screen
     {
-        static readonly MethodInfo _sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
         readonly Phone _phone;
         readonly ConditionalWeakTable<object, View> _carouselItems = new ConditionalWeakTable<object, View>();
         readonly Queue<object> _dialogs = new Queue<object>();
@@ -267,7 +265,7 @@ namespace DeviceStandIn
             var tap = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
             if (tap != null)
             {
-                Tappable("tap:", () => _sendTapped.Invoke(tap, new object[] { element }), null, text, depth, element);
+                Tappable("tap:", () => tap.SendTapped((View)element), null, text, depth, element);
                 return;
             }
 
