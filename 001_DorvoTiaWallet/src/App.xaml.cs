@@ -14,7 +14,7 @@ namespace DorvoTia.Wallet
 	{
 		/// <summary>
 		/// One static builder is shared by every App instance; Autofac allows Build only once per
-		/// builder, so constructing App a second time would fail in BuildContainer.
+		/// builder, so an App constructed a second time keeps the container the first one built.
 		/// </summary>
 		private static readonly ContainerBuilder builder = new ContainerBuilder();
 
@@ -112,7 +112,7 @@ namespace DorvoTia.Wallet
 
         public static void BuildContainer()
         {
-            container = builder.Build();
+            container = container ?? builder.Build();
         }
     }
 }

@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 using Xunit;
 
 namespace DorvoTia.Wallet.Tests
@@ -16,6 +17,24 @@ namespace DorvoTia.Wallet.Tests
 
             Screen.Command("back");
             WaitFor("<Start Here>");
+        }
+
+        [Fact]
+        public void TheAppStartsAgainInTheSameProcessAsARecreatedActivityDoes()
+        {
+            App again = null;
+            Phone.Invoke(() =>
+            {
+                try
+                {
+                    again = new App();
+                }
+                finally
+                {
+                    Application.Current = Phone.App;
+                }
+            });
+            Assert.IsType<MainPage>(((NavigationPage)again.MainPage).CurrentPage);
         }
 
         [Fact]
