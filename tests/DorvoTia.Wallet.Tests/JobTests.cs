@@ -41,6 +41,17 @@ namespace DorvoTia.Wallet.Tests
             SignIn("Bob");
             Phone.Settle();
             Assert.Contains("push token stored for bob@example.com: {\"UserId\":2,\"Token\":\"device-token-2\"}", Output);
+
+            // An expired access token is refreshed; a push that still fails is dropped.
+            Properties.Store("expired", UserDataKeys.AccessToken);
+            Phone.Invoke(() => DependencyService.Get<INotificationService>().PushToken(2, "renewed"));
+            Phone.Settle();
+            Assert.Contains("push token stored for bob@example.com: {\"UserId\":2,\"Token\":\"renewed\"}", Output);
+            Properties.Store("expired", UserDataKeys.AccessToken);
+            Properties.Store("revoked", UserDataKeys.RefreshToken);
+            Phone.Invoke(() => DependencyService.Get<INotificationService>().PushToken(2, "refused"));
+            Phone.Settle();
+            Assert.Empty(Phone.Crashes);
         }
 
         [Fact]

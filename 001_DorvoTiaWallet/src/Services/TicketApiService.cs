@@ -171,15 +171,31 @@ namespace DorvoTia.Wallet.Services
             }, 3);
         }
 
+        /// <summary>
+        /// async void, so a failed upload is dropped here rather than escaping to the caller's thread.
+        /// </summary>
         public async void PushNotificationToken(UpdateNotificationTokenRequest request)
         {
-            var url = Constants.SeeTicketingApiBaseUrl + "/v1/user/digitalwallet/pushnotificationtokens";
-            using (var client = new WebClient())
+            var refreshToken = _propertiesService.Get<string>(UserDataKeys.RefreshToken);
+            try
             {
-                AddAuthHeader(client);
-                client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-                var jsonData = JsonConvert.SerializeObject(request);
-                client.UploadString(url, jsonData);
+                await DoRequest(async () =>
+                {
+                    var url = Constants.SeeTicketingApiBaseUrl + "/v1/user/digitalwallet/pushnotificationtokens";
+                    using (var client = new WebClient())
+                    {
+                        AddAuthHeader(client);
+                        client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
+                        var jsonData = JsonConvert.SerializeObject(request);
+                        await client.UploadStringTaskAsync(url, jsonData);
+                    }
+                }, async () =>
+                {
+                    await _userService.RefreshAccessToken(refreshToken);
+                }, 3);
+            }
+            catch (WebException)
+            {
             }
         }
 
