@@ -36,7 +36,7 @@ namespace DorvoTia.Wallet
             loginView.PropertyChanged += SourceChanged;
 
             // iOS also gets a Navigating handler, while the Source property watcher serves every
-            // platform; when both see the redirect, RequestToken can run twice for one login.
+            // platform; the handler cancels the redirect, so the watcher never sees it as well.
             if(Device.RuntimePlatform == Device.iOS)
             {
                 loginView.Navigating += LoginView_Navigating;
@@ -52,6 +52,7 @@ namespace DorvoTia.Wallet
                  {
                     var webView = sender as WebView;
                     webView.IsVisible = false;
+                    e.Cancel = true;
                      AuthorizeResponse response = new AuthorizeResponse(e.Url);
                      RequestToken(response);
                  }
