@@ -40,6 +40,11 @@ namespace DorvoTia.Wallet
             // Runs on every appearance, so returning from another page refetches all orders; an
             // exception here escapes async void and is not caught.
             List<Item> orders = await _ticketApiService.RefreshOrders();
+            // No list keeps the page and the stored orders as they are.
+            if (orders == null)
+            {
+                return;
+            }
             // Matched by OrderId, not reference, because refreshed items are new objects. If the
             // order is gone, the page keeps the old model.
             Item refreshedItem = orders.FirstOrDefault(x => x.OrderId == selectedItem.OrderId);

@@ -128,9 +128,9 @@ namespace DorvoTia.Wallet.ViewModels
         {
             if (await _ticketApiService.RevokeShareTickets((int)Item.OrderId, new List<string> { barcodeId }))
             {
-                // If the refreshed list no longer contains this order, Item becomes null and the
+                // If the refresh gives no list or one without this order, Item becomes null and the
                 // rebuild yields no tickets.
-                var item = (await _ticketApiService.RefreshOrders()).FirstOrDefault(x => x.OrderId == Item.OrderId);
+                var item = (await _ticketApiService.RefreshOrders())?.FirstOrDefault(x => x.OrderId == Item.OrderId);
                 Item = item;
                 // Tickets is not replaced, only cleared and refilled, so the bound
                 // ObservableCollection raises its own change events; TicketIndex is left as it
