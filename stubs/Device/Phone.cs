@@ -223,7 +223,7 @@ namespace DeviceStandIn
 
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("The stand-in device has no isolated storage.");
 
-        public void OpenUriAction(Uri uri) => Console.WriteLine("opens: " + uri);
+        public void OpenUriAction(Uri uri) => Console.WriteLine("opens: " + uri.AbsoluteUri);
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {

@@ -152,7 +152,7 @@ namespace DorvoTia.Wallet.Tests
             WaitFor("2/3");
 
             Screen.Tap("tap: Summer Fair");
-            Assert.Contains("opens: http://maps.google.com/maps?q=Fairground Arena, Leeds", Output);
+            Assert.Contains("opens: http://maps.google.com/maps?q=Fairground%20Arena%2C%20Leeds", Output);
 
             Screen.Command("back");
             Screen.Tap("item: Comedy Night");
@@ -171,7 +171,7 @@ namespace DorvoTia.Wallet.Tests
             Screen.Tap("share_icon");
             var screen = WaitFor("They must have a user account on fairground.example to receive the ticket.");
             Screen.Tap("tap: Summer Fair");
-            Assert.Contains("opens: http://maps.google.com/maps?q=Fairground Arena, Leeds", Output);
+            Assert.Contains("opens: http://maps.google.com/maps?q=Fairground%20Arena%2C%20Leeds", Output);
 
             Screen.Tap("<Share>");
             Assert.IsType<ShareTicketPage>(Phone.TopPage);

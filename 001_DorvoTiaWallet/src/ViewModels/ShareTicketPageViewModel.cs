@@ -83,10 +83,10 @@ namespace DorvoTia.Wallet.ViewModels
             switch (Device.RuntimePlatform)
             {
                 case Device.iOS:
-                    reference = string.Format("http://maps.apple.com/maps?q={0}", address);
+                    reference = string.Format("http://maps.apple.com/maps?q={0}", Uri.EscapeDataString(address));
                     break;
                 case Device.Android:
-                    reference = string.Format("http://maps.google.com/maps?q={0}", address);
+                    reference = string.Format("http://maps.google.com/maps?q={0}", Uri.EscapeDataString(address));
                     break;
             }
 
