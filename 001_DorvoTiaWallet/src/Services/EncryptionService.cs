@@ -16,7 +16,7 @@ namespace DorvoTia.Wallet.Services
         {
             using (AesCryptoServiceProvider provider = GetProvider(Encoding.Default.GetBytes(key)))
             {
-                var stringBytes = Encoding.ASCII.GetBytes(toEncrypt);
+                var stringBytes = Encoding.UTF8.GetBytes(toEncrypt);
 
                 ICryptoTransform cTransform = provider.CreateEncryptor();
                 MemoryStream memStream = new MemoryStream();

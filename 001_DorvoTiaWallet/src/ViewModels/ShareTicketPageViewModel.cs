@@ -106,8 +106,8 @@ namespace DorvoTia.Wallet.ViewModels
                 var targetResult = await _ticketApiService.GetUser(ShareToEmail);
                 // A target account matches if either its own partner site or its parent group's
                 // partner site has the same name as the current user's site, compared without
-                // regard to case.
-                var sameUser = targetResult?.Items.FirstOrDefault(a => string.Equals(a.PartnerSite?.Name, currentUser?.PartnerSite.Name, StringComparison.InvariantCultureIgnoreCase) || string.Equals(a.ParentGroupPartnerSite?.Name, currentUser?.PartnerSite.Name, StringComparison.InvariantCultureIgnoreCase));
+                // regard to case; with no site of the user's own, none matches.
+                var sameUser = targetResult?.Items.FirstOrDefault(a => currentUser?.PartnerSite != null && (string.Equals(a.PartnerSite?.Name, currentUser.PartnerSite.Name, StringComparison.InvariantCultureIgnoreCase) || string.Equals(a.ParentGroupPartnerSite?.Name, currentUser.PartnerSite.Name, StringComparison.InvariantCultureIgnoreCase)));
                 if (sameUser != null && currentUser != null)
                 {
                     // The order id and target user id are converted to int for the API; only the
