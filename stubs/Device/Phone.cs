@@ -1,6 +1,6 @@
 // Stand-in for an Android phone's Xamarin.Forms platform: one UI thread with its synchronization
 // context, timers, an animation ticker, system resources, pages told when they appear and disappear,
-// and Device.OpenUri printed as "opens: URL".
+// Device.OpenUri printed as "opens: URL", and no HTTP while the network is off.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -13,6 +13,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -261,7 +262,8 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// Counts the app's open HTTP requests, so the screen is read only once they are answered.
+        /// Counts the app's open HTTP requests, so the screen is read only once they are answered,
+        /// and fails them while the network is off.
         /// </summary>
         class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
         {
@@ -281,6 +283,10 @@ namespace DeviceStandIn
             {
                 if (value.Key == "System.Net.Http.HttpRequestOut.Start")
                 {
+                    if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+                    {
+                        throw new HttpRequestException("The device's network is off.");
+                    }
                     Interlocked.Increment(ref _phone._httpInFlight);
                 }
                 else if (value.Key == "System.Net.Http.HttpRequestOut.Stop")
