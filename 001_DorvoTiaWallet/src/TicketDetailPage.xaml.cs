@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorvoTia.Wallet.Models;
@@ -37,10 +38,16 @@ namespace DorvoTia.Wallet
 
             Item selectedItem = model.Item;
 
-            // Runs on every appearance, so returning from another page refetches all orders; an
-            // exception here escapes async void and is not caught.
-            List<Item> orders = await _ticketApiService.RefreshOrders();
-            // No list keeps the page and the stored orders as they are.
+            // Runs on every appearance, so returning from another page refetches all orders.
+            List<Item> orders = null;
+            try
+            {
+                orders = await _ticketApiService.RefreshOrders();
+            }
+            catch (WebException)
+            {
+            }
+            // No list, as when offline, keeps the page and the stored orders as they are.
             if (orders == null)
             {
                 return;

@@ -24,6 +24,12 @@ namespace DorvoTia.Wallet.Tests
 
             Start();
             WaitFor("item: Comedy Night");
+
+            // A session that can no longer be refreshed shows no orders.
+            Properties.Store("expired", UserDataKeys.AccessToken);
+            Properties.Store("revoked", UserDataKeys.RefreshToken);
+            Start();
+            WaitFor("There are no digital ticket orders to display.");
         }
 
         class PushingNotificationService : INotificationService
@@ -107,6 +113,11 @@ namespace DorvoTia.Wallet.Tests
             WaitFor("Please select one of your orders from the list below.");
             Assert.IsType<TicketsPage>(Phone.TopPage);
             Assert.Contains("item: Jazz Evening", Screen.Render());
+
+            Screen.Tap("Reload Orders");
+            WaitFor("item: Jazz Evening");
+            Screen.Tap("item: Jazz Evening");
+            WaitFor("Lead Booker: Bob Baker");
         }
 
         [Fact]
@@ -187,12 +198,19 @@ namespace DorvoTia.Wallet.Tests
             Assert.Contains("toast: You successfully shared your tickets with bob@example.com", Output);
             Assert.DoesNotContain("QR: 800100100001", screen);
 
+            Screen.Command("network off");
+            Screen.Tap("revoke_icon");
+            WaitFor("This ticket has been shared with bob@example.com");
+            Screen.Command("network on");
             Screen.Tap("revoke_icon");
             screen = WaitFor("QR: 800100100001");
             Assert.Contains("toast: You successfully revoked the ticket.", Output);
             Assert.Contains("share_icon", screen);
 
             Screen.Tap("share_icon");
+            Screen.Type("Email of Recipient", "bob@example.com");
+            Screen.Command("network off");
+            Screen.Tap("<Share>");
             WaitFor("<Close>");
             Screen.Tap("<Close>");
             WaitFor("Order Reference: 1001");

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Net;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -95,37 +96,44 @@ namespace DorvoTia.Wallet.ViewModels
 
         /// <summary>
         /// Nothing happens on an empty email. A failed lookup sets ShareTicketError, while a failed
-        /// share call shows no message at all.
+        /// share call, or no network, shows no message at all.
         /// </summary>
         private async void ShareTicket()
         {
-            if (!string.IsNullOrEmpty(ShareToEmail))
+            try
             {
-                var currentUser = _propertiesService.Get<GetUserResponse>(UserDataKeys.CurrentUser);
-
-                var targetResult = await _ticketApiService.GetUser(ShareToEmail);
-                // A target account matches if either its own partner site or its parent group's
-                // partner site has the same name as the current user's site, compared without
-                // regard to case; with no site of the user's own, none matches.
-                var sameUser = targetResult?.Items.FirstOrDefault(a => currentUser?.PartnerSite != null && (string.Equals(a.PartnerSite?.Name, currentUser.PartnerSite.Name, StringComparison.InvariantCultureIgnoreCase) || string.Equals(a.ParentGroupPartnerSite?.Name, currentUser.PartnerSite.Name, StringComparison.InvariantCultureIgnoreCase)));
-                if (sameUser != null && currentUser != null)
+                if (!string.IsNullOrEmpty(ShareToEmail))
                 {
-                    // The order id and target user id are converted to int for the API; only the
-                    // single barcode held by this modal is shared.
-                    var shared = await _ticketApiService.ShareTickets(Convert.ToInt32(Item.OrderId), new List<string> { BarcodeId }, Convert.ToInt32(sameUser.Id));
-                    if (shared)
+                    var currentUser = _propertiesService.Get<GetUserResponse>(UserDataKeys.CurrentUser);
+
+                    var targetResult = await _ticketApiService.GetUser(ShareToEmail);
+                    // A target account matches if either its own partner site or its parent group's
+                    // partner site has the same name as the current user's site, compared without
+                    // regard to case; with no site of the user's own, none matches.
+                    var sameUser = targetResult?.Items.FirstOrDefault(a => currentUser?.PartnerSite != null && (string.Equals(a.PartnerSite?.Name, currentUser.PartnerSite.Name, StringComparison.InvariantCultureIgnoreCase) || string.Equals(a.ParentGroupPartnerSite?.Name, currentUser.PartnerSite.Name, StringComparison.InvariantCultureIgnoreCase)));
+                    if (sameUser != null && currentUser != null)
                     {
-                        _toastService.LongAlert("You successfully shared your tickets with " + sameUser.Email);
-                        // This page is constructed but never shown, so the TicketsShared flag set
-                        // on it does not reach the detail page already open.
-                        new TicketDetailPage(new TicketDetailPageViewModel(Item) { TicketsShared = true });
-                        _navigationService.CloseModal();
+                        // The order id and target user id are converted to int for the API; only the
+                        // single barcode held by this modal is shared.
+                        var shared = await _ticketApiService.ShareTickets(Convert.ToInt32(Item.OrderId), new List<string> { BarcodeId }, Convert.ToInt32(sameUser.Id));
+                        if (shared)
+                        {
+                            _toastService.LongAlert("You successfully shared your tickets with " + sameUser.Email);
+                            // This page is constructed but never shown, so the TicketsShared flag set
+                            // on it does not reach the detail page already open.
+                            new TicketDetailPage(new TicketDetailPageViewModel(Item) { TicketsShared = true });
+                            _navigationService.CloseModal();
+                        }
+                    }
+                    else
+                    {
+                        ShareTicketError = "Unable to share your tickets with " + ShareToEmail + ". Please ensure they have a user account on " + currentUser?.PartnerSite?.Hostname;
                     }
                 }
-                else
-                {
-                    ShareTicketError = "Unable to share your tickets with " + ShareToEmail + ". Please ensure they have a user account on " + currentUser?.PartnerSite?.Hostname;
-                }
+            }
+            catch (WebException)
+            {
+                // Offline or refused: the modal stays open with no message.
             }
         }
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Net;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -126,17 +127,24 @@ namespace DorvoTia.Wallet.ViewModels
         /// </summary>
         private async void RevokeTicket(string barcodeId)
         {
-            if (await _ticketApiService.RevokeShareTickets((int)Item.OrderId, new List<string> { barcodeId }))
+            try
             {
-                // If the refresh gives no list or one without this order, Item becomes null and the
-                // rebuild yields no tickets.
-                var item = (await _ticketApiService.RefreshOrders())?.FirstOrDefault(x => x.OrderId == Item.OrderId);
-                Item = item;
-                // Tickets is not replaced, only cleared and refilled, so the bound
-                // ObservableCollection raises its own change events; TicketIndex is left as it
-                // was.
-                BuildViewModelsForTickets();
-                _toastService.LongAlert("You successfully revoked the ticket.");
+                if (await _ticketApiService.RevokeShareTickets((int)Item.OrderId, new List<string> { barcodeId }))
+                {
+                    // If the refresh gives no list or one without this order, Item becomes null and the
+                    // rebuild yields no tickets.
+                    var item = (await _ticketApiService.RefreshOrders())?.FirstOrDefault(x => x.OrderId == Item.OrderId);
+                    Item = item;
+                    // Tickets is not replaced, only cleared and refilled, so the bound
+                    // ObservableCollection raises its own change events; TicketIndex is left as it
+                    // was.
+                    BuildViewModelsForTickets();
+                    _toastService.LongAlert("You successfully revoked the ticket.");
+                }
+            }
+            catch (WebException)
+            {
+                // Offline or refused: the tickets stay as shown, with no toast.
             }
         }
 

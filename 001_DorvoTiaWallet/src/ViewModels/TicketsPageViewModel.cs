@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Net;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Xamarin.Essentials;
@@ -72,21 +73,28 @@ namespace DorvoTia.Wallet.ViewModels
         }
 
         /// <summary>
-        /// Pull to refresh. A null result keeps the current list and cache; IsRefreshing is cleared
-        /// either way.
+        /// Pull to refresh. A null or failed result keeps the current list and cache; IsRefreshing is
+        /// cleared either way.
         /// </summary>
         public async void RefreshOrderList()
         {
             IsRefreshing = true;
 
-            var items = await _seeApiService.RefreshOrders();
-            if (items != null)
+            try
             {
-                // The cache is overwritten before display so the offline path sees the latest
-                // orders.
-                _propertiesService.Store(items, UserDataKeys.Orders);
-                Orders = ParseOrders(items);
-                OnPropertyChanged(nameof(Orders));
+                var items = await _seeApiService.RefreshOrders();
+                if (items != null)
+                {
+                    // The cache is overwritten before display so the offline path sees the latest
+                    // orders.
+                    _propertiesService.Store(items, UserDataKeys.Orders);
+                    Orders = ParseOrders(items);
+                    OnPropertyChanged(nameof(Orders));
+                }
+            }
+            catch (WebException)
+            {
+                // Offline or refused: as with a null result, the list and cache stay.
             }
 
             IsRefreshing = false;
@@ -112,11 +120,18 @@ namespace DorvoTia.Wallet.ViewModels
 
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
-                var items = await _seeApiService.GetOrders();
-                if (items != null)
+                try
                 {
-                    _propertiesService.Store(items.Items, UserDataKeys.Orders);
-                    _orders = ParseOrders(items.Items);
+                    var items = await _seeApiService.GetOrders();
+                    if (items != null)
+                    {
+                        _propertiesService.Store(items.Items, UserDataKeys.Orders);
+                        _orders = ParseOrders(items.Items);
+                    }
+                }
+                catch (WebException)
+                {
+                    // A failed load, like a null one, leaves no orders to show.
                 }
             }
             else
