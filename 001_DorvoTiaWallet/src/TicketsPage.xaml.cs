@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -54,35 +55,42 @@ namespace DorvoTia.Wallet
                         {
                             if (item.RequiresAccessCode)
                             {
-                                //Building Access Code requestion models
-                                AccessCodeRequest accessCodeRequest = new AccessCodeRequest()
+                                try
                                 {
-                                    OrderId = (int)item.OrderId
-                                };
-                                
-                                //Making API call:
-                                await _ticketApiService.GenerateAccessCode(accessCodeRequest);
-                                // The access code is requested before the prompt opens, so the SMS
-                                // is sent each time a locked order is tapped, even if the prompt
-                                // is then cancelled.
-                                string response = await DisplayPromptAsync("Enter Access Code","Please enter the access code you have been sent via SMS.","OK","Cancel",null,-1, Keyboard.Numeric);
-                                // A cancelled or empty prompt leaves the page as it is, with no
-                                // validation call and no alert.
-                                if(!string.IsNullOrEmpty(response))
-                                {
-                                    var validateAccessCode = new AccessCodeRequest()
+                                    //Building Access Code requestion models
+                                    AccessCodeRequest accessCodeRequest = new AccessCodeRequest()
                                     {
-                                        OrderId = (int)item.OrderId,
-                                        AccessCode = response
+                                        OrderId = (int)item.OrderId
                                     };
-                                    if(await _ticketApiService.ValidAccessCode(validateAccessCode))
+                                
+                                    //Making API call:
+                                    await _ticketApiService.GenerateAccessCode(accessCodeRequest);
+                                    // The access code is requested before the prompt opens, so the SMS
+                                    // is sent each time a locked order is tapped, even if the prompt
+                                    // is then cancelled.
+                                    string response = await DisplayPromptAsync("Enter Access Code","Please enter the access code you have been sent via SMS.","OK","Cancel",null,-1, Keyboard.Numeric);
+                                    // A cancelled or empty prompt leaves the page as it is, with no
+                                    // validation call and no alert.
+                                    if(!string.IsNullOrEmpty(response))
                                     {
-                                        NavigateToTicket(item, sender);
+                                        var validateAccessCode = new AccessCodeRequest()
+                                        {
+                                            OrderId = (int)item.OrderId,
+                                            AccessCode = response
+                                        };
+                                        if(await _ticketApiService.ValidAccessCode(validateAccessCode))
+                                        {
+                                            NavigateToTicket(item, sender);
+                                        }
+                                        else
+                                        {
+                                            await DisplayAlert("Incorrect Code","The code you entered is incorrect. Please try again.", "Dismiss");
+                                        }
                                     }
-                                    else
-                                    {
-                                        await DisplayAlert("Incorrect Code","The code you entered is incorrect. Please try again.", "Dismiss");
-                                    }
+                                }
+                                catch (WebException)
+                                {
+                                    // Offline or refused: the order stays locked.
                                 }
                             }
                             else

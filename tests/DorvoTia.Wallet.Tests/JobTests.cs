@@ -129,6 +129,11 @@ namespace DorvoTia.Wallet.Tests
             Assert.Contains("These tickets will be available 48 hours before the event.", Output);
             Screen.Command("Dismiss");
 
+            Screen.Command("network off");
+            Screen.Tap("item: Winter Gala");
+            Assert.DoesNotContain("PROMPT", WaitFor("item: Winter Gala"));
+            Screen.Command("network on");
+
             Screen.Tap("item: Winter Gala");
             WaitFor("PROMPT: Enter Access Code");
             Screen.Command("000000x");
