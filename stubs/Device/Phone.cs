@@ -291,6 +291,8 @@ namespace DeviceStandIn
                 }
                 else if (value.Key == "System.Net.Http.HttpRequestOut.Stop")
                 {
+                    // The app's continuation comes after the response; the quiet time starts here.
+                    _phone._lastWork = DateTime.UtcNow;
                     Interlocked.Decrement(ref _phone._httpInFlight);
                 }
             }
