@@ -10,6 +10,7 @@ using Xamarin.Essentials;
 using System.Net.Http;
 using System.ComponentModel;
 using DorvoTia.Wallet.Statics;
+using DorvoTia.Wallet.Infrastructure;
 
 namespace DorvoTia.Wallet
 {
@@ -48,7 +49,7 @@ namespace DorvoTia.Wallet
             
                  // The custom-scheme redirect carries the authorization result in its URL; the
                  // view is hidden so the unresolvable scheme is never shown.
-                 if(e.Url.StartsWith("tellaw-latigid-ees:/oauth2redirect"))
+                 if(e.Url.StartsWith(Constants.AuthRedirectUrl))
                  {
                     var webView = sender as WebView;
                     webView.IsVisible = false;
@@ -68,7 +69,7 @@ namespace DorvoTia.Wallet
                 // Only a UrlWebViewSource has a Url; any other source type makes this cast yield
                 // null.
                 var uri = (controller.Source as UrlWebViewSource).Url;
-                if (uri.StartsWith("tellaw-latigid-ees:/oauth2redirect"))
+                if (uri.StartsWith(Constants.AuthRedirectUrl))
                  {
                     var webView = sender as WebView;
                     webView.IsVisible = false;

@@ -63,10 +63,10 @@ namespace DorvoTia.Wallet
                     // the redirect reaches LoginPage.
                     TempData.LastCodeVerifier = code_verifier;
                     var authUrl = request.CreateAuthorizeUrl
-                        (clientId: "YOUR_CLIENT_ID",
+                        (clientId: Constants.AuthClientId,
                         responseType: "code id_token",
-                        scope: "ticketing.orders.digital_barcodes profile email offline_access openid ticketing.users.read",
-                        redirectUri: "tellaw-latigid-ees:/oauth2redirect",
+                        scope: Constants.AuthScope,
+                        redirectUri: Constants.AuthRedirectUrl,
                         nonce: CryptoRandom.CreateUniqueId(32),
                         codeChallenge: code_challenge,
                         codeChallengeMethod: "S256");
@@ -128,13 +128,13 @@ namespace DorvoTia.Wallet
         }
 
         /// <summary>
-        /// The installed version is compared as the constant 5: any server minimum of 6 or more
-        /// fails, 5 or below passes.
+        /// The installed version is compared as Constants.CurrentVersion: any server minimum above it
+        /// fails, one equal or below passes.
         /// </summary>
         private async Task<bool> MinVersionCheckPass()
         {
             GetMinimumVersionResponse response = await _userService.GetMinVersion();
-            if (5 < response.MinVersion)
+            if (Constants.CurrentVersion < response.MinVersion)
             {
                 return false;
             }
