@@ -27,15 +27,14 @@ namespace DorvoTia.Wallet.Services
         public async Task<GetDigitalBarcodeTicketsResponse> GetOrders()
         {
             var refreshToken = _propertiesService.Get<string>(UserDataKeys.RefreshToken);
-            var accessTokenExpires = _propertiesService.Get<string>(UserDataKeys.AccessTokenExpires);
 
             return await DoRequest<GetDigitalBarcodeTicketsResponse>(async () =>
             {
-                var inv = Constants.SeeTicketingApiBaseUrl + "/v1/user/orders/digitaltickets";
+                var url = Constants.SeeTicketingApiBaseUrl + "/v1/user/orders/digitaltickets";
                 using (var client = new WebClient())
                 {
                     AddAuthHeader(client);
-                    var ordersResponse = await client.DownloadStringTaskAsync(new Uri(inv));
+                    var ordersResponse = await client.DownloadStringTaskAsync(new Uri(url));
                     var ordersItems = JsonConvert.DeserializeObject<GetDigitalBarcodeTicketsResponse>(ordersResponse);
 
                     if (ordersItems != null)
@@ -57,11 +56,11 @@ namespace DorvoTia.Wallet.Services
 
             return await DoRequest<List<Item>>(async () =>
             {
-                var inv = Constants.SeeTicketingApiBaseUrl + "/v1/user/orders/digitaltickets";
+                var url = Constants.SeeTicketingApiBaseUrl + "/v1/user/orders/digitaltickets";
                 using (var client = new WebClient())
                 {
                     AddAuthHeader(client);
-                    var ordersResponse = await client.DownloadStringTaskAsync(new Uri(inv));
+                    var ordersResponse = await client.DownloadStringTaskAsync(new Uri(url));
                     var ordersItems = JsonConvert.DeserializeObject<GetDigitalBarcodeTicketsResponse>(ordersResponse);
 
                     if (ordersItems != null)
