@@ -53,8 +53,6 @@ namespace DorvoTia.Wallet.Services
 
         AesCryptoServiceProvider GetProvider(byte[] key)
         {
-            var keyBytes = key;
-
             AesCryptoServiceProvider result = new AesCryptoServiceProvider();
             result.BlockSize = 128;
             result.KeySize = 128;
@@ -64,24 +62,20 @@ namespace DorvoTia.Wallet.Services
             result.GenerateIV();
             result.IV = new byte[16];
 
-            var RealKey = GetKey(keyBytes, result);
-            result.Key = RealKey;
+            result.Key = GetKey(key, result);
 
             return result;
         }
 
-        byte[] GetKey(byte[] suggestedKey, SymmetricAlgorithm p)
+        byte[] GetKey(byte[] suggestedKey, SymmetricAlgorithm algorithm)
         {
-            byte[] kRaw = suggestedKey;
-            List<byte> kList = new List<byte>();
-            for (int i = 0; i < p.LegalKeySizes[0].MinSize; i += 8)
+            List<byte> keyBytes = new List<byte>();
+            for (int i = 0; i < algorithm.LegalKeySizes[0].MinSize; i += 8)
             {
-                kList.Add(kRaw[(i / 8) % kRaw.Length]);
+                keyBytes.Add(suggestedKey[(i / 8) % suggestedKey.Length]);
             }
 
-            byte[] k = kList.ToArray();
-
-            return k;
+            return keyBytes.ToArray();
         }
     }
 }
