@@ -138,9 +138,7 @@ namespace DorvoTia.Wallet.ViewModels
             {
                 if (storedOrders != null)
                 {
-                    var collection = ParseOrders(storedOrders);
-
-                    _orders = collection;
+                    _orders = ParseOrders(storedOrders);
                 }
             }
 
@@ -161,10 +159,8 @@ namespace DorvoTia.Wallet.ViewModels
             // placing orders that share that first item next to each other. First throws for an
             // order with no order items.
             var groupedOrders = items
-                .GroupBy(x => x.OrderItems
-                    .Select(i => i).First())
-                .SelectMany(c => c
-                    .Select(p => p));
+                .GroupBy(x => x.OrderItems.First())
+                .SelectMany(c => c);
             return new ObservableCollection<Item>(groupedOrders.ToList());
         }
 
